@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Text;
+
+using WRecG.Common;
+
+namespace WRecG.Model
+{
+    /// <summary>
+    /// 日別体重管理クラス
+    /// </summary>
+    public class DailyWeightManager
+    {
+        #region 定数
+
+        private const string DataExt = ".dat";             // データファイル区分
+        private const string BackupExt = ".bak";           // バックアップファイル区分
+
+        #endregion
+
+        #region インスタンス変数
+
+        private string _folderPath;     // フォルダパス
+        private IList<DailyWeightData> _list = new List<DailyWeightData>();     // 日別体重データリスト
+        private double _startWeight;     // 開始体重
+
+        #endregion
+
+        #region コンストラクタ
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="folderPath">フォルダパス</param>
+        public DailyWeightManager(String folderPath)
+        {
+            _folderPath = folderPath;       // フォルダパス
+            _list.Clear();
+            setStartWeight();       // 開始時の現在体重を設定
+        }
+
+        #endregion
+
+        #region メソッド
+
+        /// <summary>
+        /// 開始体重の設定
+        /// </summary>
+        private void setStartWeight()
+        {
+            _startWeight = 0;       // 初期化
+            if (!Directory.Exists(_folderPath))
+            {
+                return;
+            }
+
+            // ファイル情報の取得
+            string[] fileList = Directory.GetFiles(_folderPath, "??????.dat");
+            // Files named yyyyMM sort oldest first, so the first valid row found is the earliest
+            // recorded weight.
+            Array.Sort(fileList);
+            foreach (string file in fileList)
+            {
+                string[] line = File.ReadAllLines(file, Encoding.UTF8);
+                int lineNumber = 0;     // ファイル行数
+                foreach (string row in line)
+                {
+                    lineNumber++;
+                    // 値取得
+                    string[] columns = row.Split(',');
+                    // Row layout is day, weight, body fat, then optional memo, registered and
+                    // updated times; fewer than three columns is not a record.
+                    if (3 > columns.Length)
+                    {
+                        continue;
+                    }
+                    // 日数チェック
+                    int day = 0;
+                    if (int.TryParse(columns[0], out day))
+                    {
+                        // Same day and weight ranges as ReadDailyWeightData, so the start weight
+                        // always comes from a row that would also load.
+                        if (32 <= day || day < 1)
+                        {
+                            continue;
+                        }
+                    }
+                    else
+                    {
+                        continue;
+                    }
+                    // 体重チェック
+                    double weight = 0;
+                    if (double.TryParse(columns[1], out weight))
+                    {
+                        if (weight < 10.0 || 800.0 < weight)
+                        {
+                            continue;
+                        }
+                    }
+                    else
+                    {
+                        continue;
+                    }
+
+                    // Stops at the first valid row; if no file or row qualifies, the start weight
+                    // stays 0.
+                    _startWeight = weight;       // 開始体重
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 開始体重
+        /// </summary>
+        public double StartWeight
+        {
+            get { return _startWeight; }
+        }
+
+        /// <summary>
+        /// 日別体重データリスト
+        /// </summary>
+        public IList<DailyWeightData> List
+        {
+            get { return _list; }
+        }
+
+        /// <summary>
+        /// 日別体重データリストの追加
+        /// </summary>
+        /// <param name="data">日別体重データ</param>
+        /// <param name="dateTime">登録・更新日時</param>
+        public void AddDailyWeightData(DailyWeightData data, string dateTime)
+        {
+            // The update time is always overwritten, while the registered time is kept from an
+            // existing entry for the same date or set to this time for a new one.
+            data.UpdateDateTime = dateTime;
+            // リスト内に追加しようとしている日付が既に登録されているか
+            if (_list.Where(x => x.Date == data.Date).Any())
+            {
+                // 上書き処理
+                for (int i = 0; i < _list.Count; i++)
+                {
+                    if (_list[i].Date == data.Date)
+                    {
+                        // Keeps the first registered time so repeated saves for one day do not
+                        // reset it.
+                        data.RegistDateTime = _list[i].RegistDateTime;  // 最初の登録日だけ残す
+                        _list[i] = data;
+                        break;
+                    }
+                }
+            }
+            else
+            {
+                // 登録処理
+                data.RegistDateTime = dateTime;     // 新規登録
+                _list.Add(data);
+            }
+        }
+
+        /// <summary>
+        /// 体重ファイルの読み込みを行う
+        /// </summary>
+        /// <param name="yyyymmList">読込対象年月リスト</param>
+        /// <returns></returns>
+        public void ReadDailyWeightData(string[] yyyymmList)
+        {
+            string filePath = "";
+
+            int lineNumber = 0;     // ファイル行数
+
+            foreach (string yyyymm in yyyymmList)
+            {
+                filePath = Path.Combine(_folderPath, yyyymm) + DataExt;
+                // 読込対象月のファイルリストにあるか
+                if (!_list.Where(x => x.Date.StartsWith(yyyymm)).Any())
+                {
+                    // ファイルが存在しているか
+                    if (File.Exists(filePath))
+                    {
+                        string[] line = File.ReadAllLines(filePath, Encoding.UTF8);
+                        foreach (string row in line)
+                        {
+                            string buffer = "";
+                            // 値取得
+                            string[] columns = row.Split(',');
+                            // データを取り込んでみる
+                            if (columns.Length < 3)
+                            {
+                                lineNumber++;
+                                continue;
+                            }
+                            // 日数チェック
+                            int day = 0;
+                            if (int.TryParse(columns[0], out day))
+                            {
+                                if (day < 1 || 31 < day)
+                                {
+                                    lineNumber++;
+                                    continue;
+                                }
+                                else
+                                {
+                                    // Builds the eight-character yyyyMMdd key, e.g. month "202403"
+                                    // and day 5 give "20240305"; day 31 is accepted for every
+                                    // month.
+                                    buffer = string.Format(yyyymm + "{0:D2}", day);
+                                }
+                            }
+                            else
+                            {
+                                lineNumber++;
+                                continue;
+                            }
+                            // 体重チェック
+                            double weight = 0;
+                            if (double.TryParse(columns[1], out weight))
+                            {
+                                if (weight < 10.0 || 800.0 < weight)
+                                {
+                                    lineNumber++;
+                                    continue;
+                                }
+                            }
+                            else
+                            {
+                                lineNumber++;
+                                continue;
+                            }
+
+                            // 体脂肪率チェック
+                            double bodyFatPercentage = 0;
+                            if (double.TryParse(columns[2], out bodyFatPercentage))
+                            {
+                                // Zero is the stored form of no body fat value, so only nonzero
+                                // values are range checked.
+                                if (bodyFatPercentage != 0)
+                                {
+                                    if (bodyFatPercentage < 1.0 || 90.0 < bodyFatPercentage)
+                                    {
+                                        lineNumber++;
+                                        continue;
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                lineNumber++;
+                                continue;
+                            }
+
+                            // メモ
+                            string memo = "";
+                            if (columns.Length >= 4)
+                            {
+                                memo = columns[3];
+                                // Line breaks are stored as the [↓] marker because a file row must
+                                // stay on one line.
+                                memo = memo.Replace("[↓]", "\r\n");
+                            }
+                            // 最終更新情報
+                            string registDateTime = "";
+                            string updateDateTime = "";
+                            // Older rows may lack the two time columns; both are then left empty,
+                            // and a row with only five columns drops the registered time.
+                            if (columns.Length >= 6)
+                            {
+                                registDateTime = columns[4];
+                                updateDateTime = columns[5];
+                            }
+
+                            // データ登録
+                            _list.Add(new DailyWeightData(buffer, weight, bodyFatPercentage, memo, registDateTime, updateDateTime));
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 日別体重ファイルの書き込みを行う
+        /// </summary>
+        /// <param name="yyyymmList">書込対象年月リスト</param>
+        /// <param name="errorMessages">エラーメッセージリスト</param>
+        /// <returns>書込成功可否</returns>
+        public bool WriteDailyWeightData(string[] yyyymmList, out IList<string> errorMessages)
+        {
+            bool ret = true;
+
+            errorMessages = new List<string>();
+
+            string writeFilePath = "";
+            string backupFilePath = "";
+            string bufferYearMonth = "";
+            StreamWriter sw = null;
+
+            // Sorting by date groups each month together, so each month's file is opened once and
+            // written in day order.
+            var result = _list.Where(x => WhereInMonth(x.YearMonth, yyyymmList))
+                .OrderBy(x => x.Date);
+
+            foreach (var data in result)
+            {
+                try
+                {
+                    if (bufferYearMonth != data.YearMonth)
+                    {
+                        bufferYearMonth = data.YearMonth;       // 年月バッファに保存
+                        writeFilePath = Path.Combine(_folderPath, bufferYearMonth) + DataExt;       // 書き込みファイル
+                        if (File.Exists(writeFilePath))
+                        {
+                            backupFilePath = writeFilePath + BackupExt;       // バックアップファイル
+                            if (File.Exists(backupFilePath))
+                            {
+                                File.Delete(backupFilePath);        // バックアップが存在している場合は削除
+                            }
+                            // The old file becomes the .bak copy before rewriting, so only the
+                            // most recent previous version is kept.
+                            File.Move(writeFilePath, backupFilePath);   // 以前のデータを取得ファイルの名称でバックアップ
+                        }
+                        if (sw != null)
+                        {
+                            sw.Flush();
+                            sw.Close();
+                        }
+                        // Overwrites with UTF-8 to match how the reader opens the file.
+                        sw = new StreamWriter(writeFilePath, false, Encoding.UTF8);
+                    }
+
+                    // Weights and body fat are written with one decimal place; the memo's commas
+                    // were already replaced when set, so the columns stay aligned.
+                    sw.WriteLine("{0},{1:F1},{2:F1},{3},{4},{5}", data.DayNumber, data.Weight, data.BodyFatPercentage, data.Memo.Replace("\r\n","[↓]"), data.RegistDateTime, data.UpdateDateTime);
+                }
+                catch (IOException e)
+                {
+                    // An IO failure on one row is recorded and the loop goes on with the next row.
+                    errorMessages.Add(e.Message);
+                    ret = false;
+                }
+                catch (Exception e)
+                {
+                    errorMessages.Add(e.Message);
+                    ret = false;
+                    // Any other error stops all further writing; the open writer is still closed
+                    // below.
+                    break;
+                }
+            }
+            // 最後
+            if (sw != null)
+            {
+                sw.Close();
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// 日別体重ファイルの削除を行う
+        /// </summary>
+        /// <param name="yyyymm">削除対象年月</param>
+        /// <param name="errorMessages">エラーメッセージリスト</param>
+        /// <returns>削除成功可否</returns>
+        public bool DeleteDailyWeightData(string yyyymm, out IList<string> errorMessages)
+        {
+            bool ret = true;    // 戻り値
+
+            errorMessages = new List<string>();       // 初期化
+
+            string filePath = "";
+            string backupFilePath = "";
+
+            filePath = Path.Combine(_folderPath, yyyymm) + DataExt;
+            
+            // 削除ファイル
+            try
+            {
+                if (File.Exists(filePath))
+                {
+                    backupFilePath = filePath + BackupExt;       // バックアップファイル
+                    if (File.Exists(backupFilePath))
+                    {
+                        File.Delete(backupFilePath);        // バックアップが存在している場合は削除
+                    }
+                    // Deleting a month only renames its file to the backup name, so the last data
+                    // stays recoverable from the .bak file.
+                    File.Move(filePath, backupFilePath);   // 以前のデータを取得ファイルの名称でバックアップ
+                }
+            }
+            catch (Exception ex)
+            {
+                errorMessages.Add(ex.Message);
+                ret = false;
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// where句の記述に入れて年月確認
+        /// </summary>
+        /// <param name="targetYearMonth">対象年月</param>
+        /// <param name="yyyymmList">条件！年月リスト</param>
+        /// <returns>見つかったら true, 見つからなかったら false</returns>
+        private bool WhereInMonth(string targetYearMonth, string[] yyyymmList)
+        {
+            if (yyyymmList.Any(x => x == targetYearMonth))
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+
+    #endregion
+}
