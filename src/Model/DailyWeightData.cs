@@ -30,8 +30,8 @@ namespace WRecG.Model
         public DailyWeightData(string yyyymmdd, double weight, double bodyFatPercentage = 0.0, string memo = "", string registDateTime = "", string updateDateTime = "")
         {
             _yyyymmdd = yyyymmdd;
-            _weight = weight;
-            _bodyFatPercentage = bodyFatPercentage;
+            this.Weight = weight;
+            this.BodyFatPercentage = bodyFatPercentage;
             this.Memo = memo;
             this.RegistDateTime = registDateTime;
             this.UpdateDateTime = updateDateTime;
@@ -111,8 +111,8 @@ namespace WRecG.Model
             get { return _weight; }
             set
             {
-                // Values outside 10 to 800 are clamped, but the constructor writes the field
-                // directly and skips this clamp.
+                // Values outside 10 to 800 are clamped; the constructor also sets the weight
+                // through this setter.
                 if (value < 10.0)
                 {
                     _weight = 10.0;

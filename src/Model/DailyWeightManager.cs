@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Text;
@@ -217,38 +218,10 @@ namespace WRecG.Model
                                 lineNumber++;
                                 continue;
                             }
-                            // 体重チェック
+                            // 体重・体脂肪率チェック
                             double weight = 0;
-                            if (double.TryParse(columns[1], out weight))
-                            {
-                                if (weight < 10.0 || 800.0 < weight)
-                                {
-                                    lineNumber++;
-                                    continue;
-                                }
-                            }
-                            else
-                            {
-                                lineNumber++;
-                                continue;
-                            }
-
-                            // 体脂肪率チェック
                             double bodyFatPercentage = 0;
-                            if (double.TryParse(columns[2], out bodyFatPercentage))
-                            {
-                                // Zero is the stored form of no body fat value, so only nonzero
-                                // values are range checked.
-                                if (bodyFatPercentage != 0)
-                                {
-                                    if (bodyFatPercentage < 1.0 || 90.0 < bodyFatPercentage)
-                                    {
-                                        lineNumber++;
-                                        continue;
-                                    }
-                                }
-                            }
-                            else
+                            if (!TryParseWeightColumns(columns, out weight, out bodyFatPercentage))
                             {
                                 lineNumber++;
                                 continue;
@@ -280,6 +253,28 @@ namespace WRecG.Model
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// 体重・体脂肪率の列チェックを行う
+        /// </summary>
+        /// <param name="columns">列(1:体重, 2:体脂肪率)</param>
+        /// <param name="weight">体重</param>
+        /// <param name="bodyFatPercentage">体脂肪率</param>
+        /// <returns>どちらも範囲内なら true</returns>
+        private static bool TryParseWeightColumns(string[] columns, out double weight, out double bodyFatPercentage)
+        {
+            bodyFatPercentage = 0;
+            // 体重チェック
+            if (!double.TryParse(columns[1], out weight) || weight < 10.0 || 800.0 < weight)
+            {
+                return false;
+            }
+            // 体脂肪率チェック
+            // Zero is the stored form of no body fat value, so only nonzero values are range
+            // checked.
+            return double.TryParse(columns[2], out bodyFatPercentage)
+                && (bodyFatPercentage == 0 || (1.0 <= bodyFatPercentage && bodyFatPercentage <= 90.0));
         }
 
         /// <summary>
@@ -395,6 +390,90 @@ namespace WRecG.Model
             catch (Exception ex)
             {
                 errorMessages.Add(ex.Message);
+                ret = false;
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// 全期間の日別体重データをCSVファイルに書き出す
+        /// </summary>
+        /// <param name="filePath">CSVファイルパス</param>
+        /// <param name="errorMessages">エラーメッセージリスト</param>
+        /// <returns>書込成功可否</returns>
+        public bool WriteCsvFile(string filePath, out IList<string> errorMessages)
+        {
+            bool ret = true;
+
+            errorMessages = new List<string>();
+
+            try
+            {
+                // 全ての月ファイルを読み込む(読込済みの月は未書込の入力を含めてそのまま)
+                if (Directory.Exists(_folderPath))
+                {
+                    ReadDailyWeightData(Directory.GetFiles(_folderPath, "??????.dat").Select(x => Path.GetFileNameWithoutExtension(x)).ToArray());
+                }
+                // 1日1行、古い順(yyyy/MM/dd,体重,体脂肪率,メモ,登録日時,更新日時)
+                var lines = _list.OrderBy(x => x.Date)
+                    .Select(x => string.Format("{0}/{1}/{2},{3:F1},{4:F1},{5},{6},{7}", x.Date.Substring(0, 4), x.Date.Substring(4, 2), x.Day, x.Weight, x.BodyFatPercentage, x.Memo.Replace("\r\n", "[↓]"), x.RegistDateTime, x.UpdateDateTime));
+                File.WriteAllLines(filePath, lines, Encoding.UTF8);
+            }
+            catch (Exception e)
+            {
+                errorMessages.Add(e.Message);
+                ret = false;
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// CSVファイルの日別体重データを取り込む
+        /// </summary>
+        /// <param name="filePath">CSVファイルパス</param>
+        /// <param name="dateTime">登録・更新日時</param>
+        /// <param name="editMonths">取り込んだ年月を加える書込対象年月</param>
+        /// <param name="errorMessages">エラーメッセージリスト</param>
+        /// <returns>取込成功可否</returns>
+        public bool ReadCsvFile(string filePath, string dateTime, ICollection<string> editMonths, out IList<string> errorMessages)
+        {
+            bool ret = true;
+
+            errorMessages = new List<string>();
+
+            try
+            {
+                IList<DailyWeightData> importList = new List<DailyWeightData>();
+                foreach (string row in File.ReadAllLines(filePath, Encoding.UTF8))
+                {
+                    string[] columns = row.Split(',');
+                    DateTime date;
+                    double weight;
+                    double bodyFatPercentage;
+                    // 日付(yyyy/MM/dd)・体重・体脂肪率チェック、見出し行もここで除く
+                    if (columns.Length < 3
+                        || !DateTime.TryParseExact(columns[0], "yyyy/MM/dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+                        || !TryParseWeightColumns(columns, out weight, out bodyFatPercentage))
+                    {
+                        continue;
+                    }
+                    string memo = columns.Length >= 4 ? columns[3].Replace("[↓]", "\r\n") : "";
+                    importList.Add(new DailyWeightData(Date.CutYMDSlash(columns[0]), weight, bodyFatPercentage, memo));
+                }
+
+                // 取込月の月ファイルを先に読み込む(書込時に取込分だけの月ファイルにしないため)
+                ReadDailyWeightData(importList.Select(x => x.YearMonth).Distinct().ToArray());
+                foreach (DailyWeightData data in importList)
+                {
+                    AddDailyWeightData(data, dateTime);
+                    editMonths.Add(data.YearMonth);
+                }
+            }
+            catch (Exception e)
+            {
+                errorMessages.Add(e.Message);
                 ret = false;
             }
 

@@ -13,7 +13,7 @@ namespace WRecG.View
     /// <summary>
     /// MainWindow.xaml の相互作用ロジック
     /// </summary>
-    public partial class MainWindow : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+    public partial class MainWindow : System.Windows.Controls.Ribbon.RibbonWindow
     {
         //////////
         // 定数 //
@@ -751,12 +751,44 @@ namespace WRecG.View
         }
         private void CsvExportButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
+            dialog.Filter = "CSV (*.csv)|*.csv";
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
 
+            IList<string> sMsg;
+            if (!_viewModel.ExportCsvFile(dialog.FileName, out sMsg))
+            {
+                Opacity = 0.5;
+                ErrorMessageWindow errorWindow = new ErrorMessageWindow();
+                errorWindow.ShowDialog(sMsg);
+                Opacity = 1.0;
+            }
         }
 
         private void CsvImportButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "CSV (*.csv)|*.csv";
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
 
+            // Imported months are written to their month files when the window closes.
+            IList<string> sMsg;
+            if (!_viewModel.ImportCsvFile(dialog.FileName, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), out sMsg))
+            {
+                Opacity = 0.5;
+                ErrorMessageWindow errorWindow = new ErrorMessageWindow();
+                errorWindow.ShowDialog(sMsg);
+                Opacity = 1.0;
+            }
+
+            _viewModel.ReDrawGraph();
+            UpdateInputItems();
         }
 
         private void ConfigFolderOpenButton_Click(object sender, System.Windows.RoutedEventArgs e)

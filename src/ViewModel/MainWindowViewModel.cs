@@ -67,6 +67,20 @@ namespace WRecG.ViewModel
             return result;
         }
 
+        public bool ExportCsvFile(string filePath, out IList<string> errorMessages)
+        {
+            return this._dailyWeightDatas.WriteCsvFile(filePath, out errorMessages);
+        }
+
+        /// <summary>
+        /// Imported months are marked for the next SaveEditMonthsDataToFile, as EditMonthsSave
+        /// marks TargetDate's month.
+        /// </summary>
+        public bool ImportCsvFile(string filePath, string dateTime, out IList<string> errorMessages)
+        {
+            return this._dailyWeightDatas.ReadCsvFile(filePath, dateTime, this._editMonths, out errorMessages);
+        }
+
         /// <summary>
         /// Returns month+1 yyyyMM keys, from month months before targetDate up to targetDate's
         /// month, oldest first. For month = 2 and a date in March 2024, it gives 202401, 202402,
