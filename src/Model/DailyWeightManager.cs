@@ -306,6 +306,14 @@ namespace WRecG.Model
                     if (bufferYearMonth != data.YearMonth)
                     {
                         bufferYearMonth = data.YearMonth;       // 年月バッファに保存
+                        // The previous month's file is closed first, so a failed backup below
+                        // leaves no writer open for this month's rows.
+                        if (sw != null)
+                        {
+                            sw.Flush();
+                            sw.Close();
+                            sw = null;
+                        }
                         writeFilePath = Path.Combine(_folderPath, bufferYearMonth) + DataExt;       // 書き込みファイル
                         if (File.Exists(writeFilePath))
                         {
@@ -318,22 +326,20 @@ namespace WRecG.Model
                             // most recent previous version is kept.
                             File.Move(writeFilePath, backupFilePath);   // 以前のデータを取得ファイルの名称でバックアップ
                         }
-                        if (sw != null)
-                        {
-                            sw.Flush();
-                            sw.Close();
-                        }
                         // Overwrites with UTF-8 to match how the reader opens the file.
                         sw = new StreamWriter(writeFilePath, false, Encoding.UTF8);
                     }
 
                     // Weights and body fat are written with one decimal place; the memo's commas
-                    // were already replaced when set, so the columns stay aligned.
-                    sw.WriteLine("{0},{1:F1},{2:F1},{3},{4},{5}", data.DayNumber, data.Weight, data.BodyFatPercentage, data.Memo.Replace("\r\n","[↓]"), data.RegistDateTime, data.UpdateDateTime);
+                    // were already replaced when set, so the columns stay aligned. A month whose
+                    // file could not be backed up or opened has no writer, so its rows are skipped.
+                    if (sw != null)
+                        sw.WriteLine("{0},{1:F1},{2:F1},{3},{4},{5}", data.DayNumber, data.Weight, data.BodyFatPercentage, data.Memo.Replace("\r\n","[↓]"), data.RegistDateTime, data.UpdateDateTime);
                 }
                 catch (IOException e)
                 {
-                    // An IO failure on one row is recorded and the loop goes on with the next row.
+                    // An IO failure on one row or month file is recorded and the loop goes on with
+                    // the next row.
                     errorMessages.Add(e.Message);
                     ret = false;
                 }

@@ -342,10 +342,10 @@ namespace WRecG.ViewModel
                 return;
 
             // The weight range is widened to include the goal weight, so the goal line always
-            // falls inside the plotted band. It is then floored or ceilinged to whole kg, which
-            // the 1 kg main scale steps rely on.
+            // falls inside the plotted band; a goal weight of 0 is unset and widens nothing. It is
+            // then floored or ceilinged to whole kg, which the 1 kg main scale steps rely on.
             double minWeight = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Select(x => x.Weight).Min();
-            if (minWeight > Properties.Settings.Default.TargetWeight)
+            if (Properties.Settings.Default.TargetWeight != 0.0 && minWeight > Properties.Settings.Default.TargetWeight)
                 minWeight = Properties.Settings.Default.TargetWeight;
             minWeight = Math.Floor(minWeight);
 
@@ -354,13 +354,15 @@ namespace WRecG.ViewModel
                 maxWeight = Properties.Settings.Default.TargetWeight;
             maxWeight = Math.Ceiling(maxWeight);
 
-            double minFatPer = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Select(x => x.BodyFatPercentage).Min();
+            // A fat value of 0 means no reading, so the minimums skip it; they are 0 only when no
+            // day in the range has fat data.
+            double minFatPer = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM) && x.BodyFatPercentage > 0).Select(x => x.BodyFatPercentage).DefaultIfEmpty().Min();
             minFatPer = Math.Floor(minFatPer);
 
             double maxFatPer = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Select(x => x.BodyFatPercentage).Max();
             maxFatPer = Math.Ceiling(maxFatPer);
 
-            double minFatWeight = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Select(x => x.AmountOfFat).Min();
+            double minFatWeight = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM) && x.AmountOfFat > 0).Select(x => x.AmountOfFat).DefaultIfEmpty().Min();
             minFatWeight = Math.Floor(minFatWeight);
 
             double maxFatWeight = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Select(x => x.AmountOfFat).Max();
@@ -410,8 +412,8 @@ namespace WRecG.ViewModel
             var showMaxWeight = maxWeight;
 
             // In view 3, fat weight shares the left weight axis, so the shared range is widened to
-            // cover it. It is left alone when the fat min or max is 0, so that days with no fat
-            // data do not pull the axis down to zero.
+            // cover it. It is left alone when the fat min or max is 0, which happens only when no
+            // day in the range has fat data.
             if (numberOfViewItems == 3)
             {
                 if (minFatWeight == 0 || maxFatWeight == 0)

@@ -86,6 +86,26 @@ namespace WRecG.Tests
         }
 
         [Fact]
+        public void FailedBackupLeavesThatMonthFileAndWritesTheOthers()
+        {
+            WriteMonthFile("202403", "1,70.0,0.0,,,");
+            Directory.CreateDirectory(Path.Combine(_folder, "202403.dat.bak", "x"));
+            MainWindowViewModel viewModel = new MainWindowViewModel(_folder);
+            SaveDay(viewModel, new DateTime(2024, 2, 1), 65.0, 20.0, "", "t");
+            SaveDay(viewModel, new DateTime(2024, 3, 1), 64.0, 20.0, "", "t");
+            SaveDay(viewModel, new DateTime(2024, 3, 2), 63.0, 20.0, "", "t");
+            SaveDay(viewModel, new DateTime(2024, 4, 1), 62.0, 20.0, "", "t");
+            IList<string> errorMessages;
+
+            Assert.False(viewModel.SaveEditMonthsDataToFile(out errorMessages));
+
+            Assert.Single(errorMessages);
+            Assert.Equal(new[] { "1,65.0,20.0,,t,t" }, MonthFile("202402"));
+            Assert.Equal(new[] { "1,70.0,0.0,,," }, MonthFile("202403"));
+            Assert.Equal(new[] { "1,62.0,20.0,,t,t" }, MonthFile("202404"));
+        }
+
+        [Fact]
         public void OutOfRangeInputIsClampedAndSurvivesReading()
         {
             MainWindowViewModel viewModel = new MainWindowViewModel(_folder);
