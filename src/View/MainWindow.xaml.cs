@@ -300,16 +300,16 @@ namespace WRecG.View
             Settings.Default.Save();
 
             // 体重情報を一時データとしてセーブ
-            IList<string> serchResultMessage;
+            IList<string> errorMessages;
             // The window settings are already saved at this point. Only a failed data save cancels
             // the close, after its messages are shown.
-            if (!_viewModel.SaveEditMonthsDataToFile(out serchResultMessage))
+            if (!_viewModel.SaveEditMonthsDataToFile(out errorMessages))
             {
                 // The window is dimmed while the modal dialog is open and restored afterwards. The
                 // other dialogs here follow the same pattern.
                 Opacity = 0.5;
-                ErrorMessageWindow WindOw = new ErrorMessageWindow();
-                WindOw.ShowDialog(serchResultMessage);
+                ErrorMessageWindow errorWindow = new ErrorMessageWindow();
+                errorWindow.ShowDialog(errorMessages);
 
                 e.Cancel = true;
                 Opacity = 1.0;
@@ -509,8 +509,8 @@ namespace WRecG.View
         private void ViewInputDataButton_Click(object sender, RoutedEventArgs e)
         {
             Opacity = 0.5;
-            ListWindow WindOw = new ListWindow();
-            WindOw.ShowDialog(_viewModel);
+            ListWindow listWindow = new ListWindow();
+            listWindow.ShowDialog(_viewModel);
             Opacity = 1.0;
         }
         private void Weight_KeyDown(object sender, KeyEventArgs e)
@@ -807,18 +807,18 @@ namespace WRecG.View
         private void DeleteButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Opacity = 0.5;
-            DeleteWindow WindOw = new DeleteWindow();
-            WindOw.ShowDialog(_viewModel);
+            DeleteWindow deleteWindow = new DeleteWindow();
+            deleteWindow.ShowDialog(_viewModel);
             Opacity = 1.0;
 
             // After deletion, a month left with no daily records also has its month file removed.
             // The view then returns to today.
-            var mm = _viewModel.TargetDate.ToString("yyyyMM");
-            if (_viewModel.GetTargetMonthDailyWeightDataCount(mm) == 0)
+            var yyyymm = _viewModel.TargetDate.ToString("yyyyMM");
+            if (_viewModel.GetTargetMonthDailyWeightDataCount(yyyymm) == 0)
             {
                 // エラーのあるなしは戻り値(DeleteTargetMonthFileの結果)で判断する。
                 IList<string> sMsg;
-                if (!_viewModel.DeleteTargetMonthFile(mm, out sMsg))
+                if (!_viewModel.DeleteTargetMonthFile(yyyymm, out sMsg))
                 {
                     Opacity = 0.5;
                     ErrorMessageWindow errorWindow = new ErrorMessageWindow();
@@ -838,11 +838,11 @@ namespace WRecG.View
                 IList<string> result = new List<string>();
                 // Only *.bak files in the config folder are deleted. A failure on one file is
                 // recorded and the loop continues, so all messages are shown together at the end.
-                foreach (var li in System.IO.Directory.GetFiles(IO.GetUserConfigPath(), "*.bak"))
+                foreach (var backupFile in System.IO.Directory.GetFiles(IO.GetUserConfigPath(), "*.bak"))
                 {
                     try
                     {
-                        System.IO.File.Delete(li);
+                        System.IO.File.Delete(backupFile);
                     }
                     catch (System.Exception ex)
                     {
@@ -854,8 +854,8 @@ namespace WRecG.View
                 if (result.Count != 0)
                 {
                     Opacity = 0.5;
-                    ErrorMessageWindow WindOw = new ErrorMessageWindow();
-                    WindOw.ShowDialog(result);
+                    ErrorMessageWindow errorWindow = new ErrorMessageWindow();
+                    errorWindow.ShowDialog(result);
                     Opacity = 1.0;
                 }
             }

@@ -432,11 +432,11 @@ namespace WRecG.ViewModel
             // range of 60 to 72 gives (240-40)/12 = 16.67 px per kg. Point y values subtract from
             // canvasDrawableHeight, so values plot inside that band.
             double leftYDivisionUnitWeight = (this.View.graphCanvas.Height - SubScaleWidth) / ZeroExclude(showMaxWeight, showMinWeight);
-            double leftYDivisionUnitRight;
+            double rightYDivisionUnit;
             if (numberOfViewItems == 2)
-                leftYDivisionUnitRight = (this.View.graphCanvas.Height - SubScaleWidth) / ZeroExclude(maxFatWeight, minFatWeight);
+                rightYDivisionUnit = (this.View.graphCanvas.Height - SubScaleWidth) / ZeroExclude(maxFatWeight, minFatWeight);
             else
-                leftYDivisionUnitRight = (this.View.graphCanvas.Height - SubScaleWidth) / ZeroExclude(maxFatPer, minFatPer);
+                rightYDivisionUnit = (this.View.graphCanvas.Height - SubScaleWidth) / ZeroExclude(maxFatPer, minFatPer);
 
             double canvasDrawableHeight = this.View.graphCanvas.Height - 1 - GraphYMargin;
 
@@ -444,14 +444,14 @@ namespace WRecG.ViewModel
 
             bool isFatDisp = false;
 
-            foreach (DailyWeightData a in list)
+            foreach (DailyWeightData data in list)
             {
-                double monthOffset = xOffsets[a.YearMonth];
+                double monthOffset = xOffsets[data.YearMonth];
                 // X is the month offset plus day * 5, minus 1, so day 1 of the first month sits at
                 // x = 4.
-                double dayOffset = monthOffset + a.DayNumber * PointXSpaceUnit - 1;
+                double dayOffset = monthOffset + data.DayNumber * PointXSpaceUnit - 1;
 
-                double y = canvasDrawableHeight - (a.Weight - showMinWeight) * leftYDivisionUnitWeight;
+                double y = canvasDrawableHeight - (data.Weight - showMinWeight) * leftYDivisionUnitWeight;
 
                 WeightLine.Points.Add(new Point(dayOffset, y));
                 if (this.View.markerCheck.IsChecked == true)
@@ -464,9 +464,9 @@ namespace WRecG.ViewModel
 
                 // Zero fat values mean no reading and are skipped, which leaves a gap in the line
                 // rather than a drop to zero.
-                if (numberOfViewItems == 3 && a.AmountOfFat > 0)
+                if (numberOfViewItems == 3 && data.AmountOfFat > 0)
                 {
-                    y = canvasDrawableHeight - (a.AmountOfFat - showMinWeight) * leftYDivisionUnitWeight;
+                    y = canvasDrawableHeight - (data.AmountOfFat - showMinWeight) * leftYDivisionUnitWeight;
                     FatWeightLine.Points.Add(new Point(dayOffset, y));
                     if (this.View.markerCheck.IsChecked == true)
                     {
@@ -482,10 +482,10 @@ namespace WRecG.ViewModel
                 // right-axis point exists, so the sub-scale is drawn only then.
                 if (numberOfViewItems == 2)
                 {
-                    if (a.AmountOfFat > 0)
+                    if (data.AmountOfFat > 0)
                     {
                         isFatDisp = true;
-                        y = canvasDrawableHeight - (a.AmountOfFat - minFatWeight) * leftYDivisionUnitRight;
+                        y = canvasDrawableHeight - (data.AmountOfFat - minFatWeight) * rightYDivisionUnit;
                         FatPercentageLine.Points.Add(new Point(dayOffset, y));
                         if (this.View.markerCheck.IsChecked == true)
                         {
@@ -498,10 +498,10 @@ namespace WRecG.ViewModel
                 }
                 else
                 {
-                    if (a.BodyFatPercentage > 0)
+                    if (data.BodyFatPercentage > 0)
                     {
                         isFatDisp = true;
-                        y = canvasDrawableHeight - (a.BodyFatPercentage - minFatPer) * leftYDivisionUnitRight;
+                        y = canvasDrawableHeight - (data.BodyFatPercentage - minFatPer) * rightYDivisionUnit;
                         FatPercentageLine.Points.Add(new Point(dayOffset, y));
                         if (this.View.markerCheck.IsChecked == true)
                         {
@@ -600,7 +600,7 @@ namespace WRecG.ViewModel
                         _line.StrokeDashArray = doubleCollection;
                         _line.X1 = this.View.graphCanvas.Width - SubScaleWidth;
                         _line.X2 = this.View.graphCanvas.Width;
-                        double y = canvasDrawableHeight - (ikg - kg) * leftYDivisionUnitRight;
+                        double y = canvasDrawableHeight - (ikg - kg) * rightYDivisionUnit;
                         _line.Y1 = y;
                         _line.Y2 = y;
                         this.View.graphCanvas.Children.Add(_line);
