@@ -65,10 +65,8 @@ namespace WRecG.Model
             foreach (string file in fileList)
             {
                 string[] line = File.ReadAllLines(file, Encoding.UTF8);
-                int lineNumber = 0;     // ファイル行数
                 foreach (string row in line)
                 {
-                    lineNumber++;
                     // 値取得
                     string[] columns = row.Split(',');
                     // Row layout is day, weight, body fat, then optional memo, registered and
@@ -173,8 +171,6 @@ namespace WRecG.Model
         {
             string filePath = "";
 
-            int lineNumber = 0;     // ファイル行数
-
             foreach (string yyyymm in yyyymmList)
             {
                 filePath = Path.Combine(_folderPath, yyyymm) + DataExt;
@@ -193,7 +189,6 @@ namespace WRecG.Model
                             // データを取り込んでみる
                             if (columns.Length < 3)
                             {
-                                lineNumber++;
                                 continue;
                             }
                             // 日数チェック
@@ -202,7 +197,6 @@ namespace WRecG.Model
                             {
                                 if (day < 1 || 31 < day)
                                 {
-                                    lineNumber++;
                                     continue;
                                 }
                                 else
@@ -215,7 +209,6 @@ namespace WRecG.Model
                             }
                             else
                             {
-                                lineNumber++;
                                 continue;
                             }
                             // 体重・体脂肪率チェック
@@ -223,7 +216,6 @@ namespace WRecG.Model
                             double bodyFatPercentage = 0;
                             if (!TryParseWeightColumns(columns, out weight, out bodyFatPercentage))
                             {
-                                lineNumber++;
                                 continue;
                             }
 

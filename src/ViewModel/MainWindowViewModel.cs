@@ -43,28 +43,13 @@ namespace WRecG.ViewModel
 
         public bool SaveEditMonthsDataToFile(out IList<string> errorMessages)
         {
-            bool result = true;
-            IList<string> mess = new List<string>();
-            errorMessages = mess;
-
-            // Writes every month marked by EditMonthsSave. errorMessages is set before the call,
-            // so it is never left unassigned.
-            result = this._dailyWeightDatas.WriteDailyWeightData(this._editMonths.ToArray<string>(), out mess);
-
-            errorMessages = mess;
-            return result;
+            // Writes every month marked by EditMonthsSave.
+            return this._dailyWeightDatas.WriteDailyWeightData(this._editMonths.ToArray(), out errorMessages);
         }
 
         public bool DeleteTargetMonthFile(string yyyymm, out IList<string> errorMessages)
         {
-            bool result = true;
-            IList<string> mess = new List<string>();
-            errorMessages = mess;
-
-            result = this._dailyWeightDatas.DeleteDailyWeightData(yyyymm, out mess);
-
-            errorMessages = mess;
-            return result;
+            return this._dailyWeightDatas.DeleteDailyWeightData(yyyymm, out errorMessages);
         }
 
         public bool ExportCsvFile(string filePath, out IList<string> errorMessages)
@@ -337,8 +322,7 @@ namespace WRecG.ViewModel
             // With no records in the shown range, only the month lines stay on the canvas. Min()
             // and Max() below would throw on an empty sequence, so returning here also avoids
             // that.
-            int b = _list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Count();
-            if (b == 0)
+            if (_list.Where(x => WhereBetweenMonth(x.YearMonth, startYM, endYM)).Count() == 0)
                 return;
 
             // The weight range is widened to include the goal weight, so the goal line always
@@ -741,14 +725,12 @@ namespace WRecG.ViewModel
 
         public string GetTargetDateString()
         {
-            DateTime targetDate = this.TargetDate;
-            return targetDate.ToString(@"yyyyMMdd");
+            return this.TargetDate.ToString(@"yyyyMMdd");
         }
 
         public string GetTargetDateFormattingString()
         {
-            DateTime targetDate = this.TargetDate;
-            return targetDate.ToString(@"yyyy/MM/dd(ddd)");
+            return this.TargetDate.ToString(@"yyyy/MM/dd(ddd)");
         }
 
     }
