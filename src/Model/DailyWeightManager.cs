@@ -492,7 +492,7 @@ namespace WRecG.Model
             }
             return false;
         }
-    }
 
-    #endregion
+        #endregion
+    }
 }
